@@ -66,9 +66,9 @@ namespace Shipwreck.PrimagiItems.Web.Pages
                 builder.CloseElement();
 
                 builder.OpenElement(11, "div");
-                // IsCollapsed is three-state. True adds "show", false is plain "collapse", and
+                // IsCollapsed is three-state. True is plain "collapse", false adds "show", and
                 // null gives "collapsing" while the panel is changing state.
-                builder.AddAttribute(12, "class", d.IsCollapsed == true ? "collapse show" : (d.IsCollapsed == false ? "collapse" : "collapsing"));
+                builder.AddAttribute(12, "class", d.IsCollapsed == true ? "collapse" : (d.IsCollapsed == false ? "collapse show" : "collapsing"));
                 builder.OpenElement(13, "div");
                 builder.AddAttribute(14, "class", "card card-body");
 

@@ -51,6 +51,7 @@ namespace Shipwreck.PrimagiItems.Web.Tests
         public void SearchButtonOpensAndClosesPanel()
         {
             string Panel() => _Page.Find(".card").ParentElement.ClassName;
+            Assert.True(((ViewModels.IndexPageViewModel)_Page.Instance.DataContext).IsCollapsed);
             Assert.Equal("collapse", Panel());
             _Page.Find("button").Click();
             Assert.Equal("collapsing", Panel());

@@ -13,7 +13,7 @@ namespace Shipwreck.PrimagiItems.Web.ViewModels
     {
         private Data _Data;
         private List<CoordinationViewModel> _Coordinations;
-        private bool? _IsCollapsed = false;
+        private bool? _IsCollapsed = true;
         private bool _HidesSpoiler = true;
 
         public IndexPageViewModel(IndexPage page)
