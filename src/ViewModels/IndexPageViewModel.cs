@@ -40,7 +40,7 @@ namespace Shipwreck.PrimagiItems.Web.ViewModels
         public ObservableCollection<CoordinationViewModel> Filtered { get; } = new();
 
         /// <summary>
-        /// True while the search panel is open, false while it is closed, and null while it changes.
+        /// True while the search panel is closed, false while it is open, and null while it changes.
         /// </summary>
         public bool? IsCollapsed
         {
