@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net.Http;
@@ -61,7 +60,7 @@ namespace Shipwreck.PrimagiItems.Web.Pages
                 builder.OpenElement(6, "button");
                 builder.AddAttribute(7, "type", "button");
                 builder.AddAttribute(8, "class", "btn btn-primary");
-                builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(d.ToggleIsCollapsed)));
+                builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, d.ToggleIsCollapsed));
                 builder.AddContent(10, "検索条件");
                 builder.CloseElement();
 
@@ -109,7 +108,7 @@ namespace Shipwreck.PrimagiItems.Web.Pages
                 // ListScope watches Filtered, so the result list re-renders when the filter
                 // changes its contents.
                 builder.OpenComponent<ListScope<CoordinationViewModel>>(100);
-                builder.AddAttribute(101, "Source", (IList)d.Filtered);
+                builder.AddAttribute(101, "Source", d.Filtered);
                 builder.AddAttribute(102, "ChildContent", (RenderFragment)(b2 =>
                 {
                     // Empty results render nothing at all: no chapter headings and no "no results"
@@ -159,7 +158,7 @@ namespace Shipwreck.PrimagiItems.Web.Pages
             where T : class
         {
             builder.OpenComponent<ListScope<T>>(sequence);
-            builder.AddAttribute(sequence + 1, "Source", (IList)source);
+            builder.AddAttribute(sequence + 1, "Source", source);
             builder.AddAttribute(sequence + 2, "ChildContent", (RenderFragment)(b2 =>
             {
                 if (source.Count > 0)
@@ -167,10 +166,8 @@ namespace Shipwreck.PrimagiItems.Web.Pages
                     b2.OpenElement(0, "div");
                     b2.AddAttribute(1, "class", "row");
                     b2.OpenComponent<Checkbox>(2);
-                    // Boxed as object so that a null (some but not all entries selected) reaches
-                    // the checkbox as the indeterminate state instead of being dropped by a bool
-                    // overload.
-                    b2.AddAttribute(3, "NullableIsChecked", (object)getAllSelected());
+                    // A null (some but not all entries selected) shows as the indeterminate state.
+                    b2.AddAttribute(3, "NullableIsChecked", getAllSelected());
                     b2.AddAttribute(4, "NullableIsCheckedChanged", setAllSelected);
                     b2.AddAttribute(5, "ChildContent", (RenderFragment)(b3 => b3.AddContent(0, label)));
                     b2.CloseComponent();
@@ -183,7 +180,7 @@ namespace Shipwreck.PrimagiItems.Web.Pages
                     foreach (var e in source)
                     {
                         b2.OpenComponent<DataContextScope>(10);
-                        b2.AddAttribute(11, "DataContext", (object)e);
+                        b2.AddAttribute(11, "DataContext", e);
                         b2.AddAttribute(12, "ChildContent", (RenderFragment)(b3 =>
                         {
                             b3.OpenComponent<Checkbox>(0);
@@ -224,11 +221,11 @@ namespace Shipwreck.PrimagiItems.Web.Pages
                 // each icon appears exactly once.
                 if (c.Rarity != null)
                 {
-                    AddImage(builder, 10, c.Rarity?.ImageUrl, c.Rarity?.Value);
+                    AddImage(builder, 10, c.Rarity.ImageUrl, c.Rarity.Value);
                 }
                 if (c.Brand != null)
                 {
-                    AddImage(builder, 20, c.Brand?.ImageUrl, c.Brand?.Value);
+                    AddImage(builder, 20, c.Brand.ImageUrl, c.Brand.Value);
                 }
                 builder.AddContent(30, c.Name);
             }
@@ -237,7 +234,7 @@ namespace Shipwreck.PrimagiItems.Web.Pages
             foreach (var e in c.Items)
             {
                 builder.OpenComponent<DataContextScope>(40);
-                builder.AddAttribute(41, "DataContext", (object)e);
+                builder.AddAttribute(41, "DataContext", e);
                 builder.AddAttribute(42, "ChildContent", (RenderFragment)(b => BuildCoordinationItem(b, c, e)));
                 // The key is the item's hash code, so items whose hashes are equal would be
                 // treated as the same element by the diff.
@@ -283,7 +280,7 @@ namespace Shipwreck.PrimagiItems.Web.Pages
                 // when null.
                 if (e.GenreColor != null)
                 {
-                    AddImage(builder, 40, e.GenreColor?.ImageUrl, null);
+                    AddImage(builder, 40, e.GenreColor.ImageUrl, null);
                 }
                 else
                 {
