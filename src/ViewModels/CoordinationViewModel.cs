@@ -6,7 +6,7 @@ namespace Shipwreck.PrimagiItems.Web.ViewModels
 {
     public sealed class CoordinationViewModel
     {
-        public IndexPageViewModel Page { get; init; }
+        public IndexPageViewModel PageViewModel { get; init; }
 
         public OptionViewModel Chapter { get; init; }
 
@@ -23,7 +23,7 @@ namespace Shipwreck.PrimagiItems.Web.ViewModels
         public bool IsSpoiler { get; init; }
 
         public bool IsHidden
-            => IsSpoiler && Page.HidesSpoiler;
+            => IsSpoiler && PageViewModel.HidesSpoiler;
 
         public List<CoordinationItemViewModel> Items { get; init; }
 

@@ -69,7 +69,7 @@ namespace Shipwreck.PrimagiItems.Web.ViewModels
             _Data = await ((IndexPage)Page).Http.GetFromJsonAsync<Data>("data.json");
             _Coordinations = _Data.Coordinations.Select(c => new CoordinationViewModel
             {
-                Page = this,
+                PageViewModel = this,
                 Chapter = Find(Chapters, c.Chapter),
                 DirectoryNumber = c.DirectoryNumber,
                 Name = c.Name,
